@@ -7,11 +7,8 @@ using System.Web.UI.WebControls;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Publishing;
 using Microsoft.SharePoint.Publishing.Navigation;
-using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.Taxonomy;
-using Microsoft.SharePoint.WebPartPages;
 using Microsoft.SharePoint.Administration;
-using Microsoft.SharePoint.Utilities;
 
 namespace VelnoRa.CONTROLTEMPLATES.Navigation
 {
