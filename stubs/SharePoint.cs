@@ -102,7 +102,7 @@ namespace Microsoft.SharePoint
             Web = Site.OpenWeb();
         }
 
-        public static SPContext Current => HttpContext.Current == null ? null : new SPContext(HttpContext.Current.Request.Url.AbsoluteUri);
+        public static SPContext Current => new SPContext(HttpContext.Current.Request.Url.AbsoluteUri);
         public SPSite Site { get; }
         public SPWeb Web { get; }
     }

@@ -74,7 +74,7 @@ namespace Tests
                 {
                     host.StandardInput.WriteLine(path);
                     var page = new StringBuilder();
-                    for (string line; (line = host.StandardOutput.ReadLine()) != "</html>";)
+                    for (string line; (line = host.StandardOutput.ReadLine()) != null && line != "</html>";)
                         page.AppendLine(line);
                     return page.ToString();
                 }
