@@ -68,7 +68,7 @@ namespace Tests
         [Fact]
         public void MainNavigationIsCachedUntilRefreshed()
         {
-            using (var host = Start(Path.Combine(Root, "example/bin/Host.exe"), ""))
+            using (var host = Start(HostExe, ""))
             {
                 string Page(string path)
                 {

@@ -8,6 +8,7 @@ namespace Tests
     public class Programs : IDisposable
     {
         public static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../.."));
+        public static readonly string HostExe = Path.Combine(Root, "example/bin/Host.exe");
         public readonly string Content = Path.GetTempFileName();
 
         public Programs()
@@ -42,6 +43,6 @@ namespace Tests
             }
         }
 
-        public string[] Host(string arguments) => Run(Path.Combine(Root, "example/bin/Host.exe"), arguments);
+        public string[] Host(string arguments) => Run(HostExe, arguments);
     }
 }
