@@ -213,7 +213,7 @@ namespace VelnoRa.CONTROLTEMPLATES.Navigation
             TaxonomyNavigationContext currentNode = TaxonomyNavigationContext.Current;
             string currentTopLevelNode = "";
             string[] currentParents = currentNode.ResolvedDisplayUrl.Split('/');
-            int currentLeftSize = (int)currentParents.Length - 1;
+            int currentLeftSize = currentParents.Length - 1;
 
             if (currentNode.ResolvedDisplayUrl.StartsWith("/"))
                 currentTopLevelNode = currentParents[1].ToLower();
@@ -256,7 +256,7 @@ namespace VelnoRa.CONTROLTEMPLATES.Navigation
             var level = NavigationTerm.GetAsResolvedByWeb(terms[0], web, "GlobalNavigationTaxonomyProvider");
 
             litNavigation.Text = "<ul class='nav nav-list " + attrCSS + "'>" +
-                "<li class=\"heading\">" + ((Microsoft.SharePoint.Publishing.Navigation.NavigationTermSetItem)level.Parent).Title + "</li>" +
+                "<li class=\"heading\">" + level.Parent.Title + "</li>" +
                 navigationHTML + "</ul>";
 
         }
