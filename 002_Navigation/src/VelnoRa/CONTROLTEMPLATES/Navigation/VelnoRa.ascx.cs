@@ -224,12 +224,12 @@ namespace VelnoRa.CONTROLTEMPLATES.Navigation
 
             var index = currentTerm.IndexOf("?");
 
-            if (!(index == -1))
+            if (index != -1)
                 currentTerm = currentTerm.Substring(0, index);
 
             index = currentTerm.IndexOf("#");
 
-            if (!(index == -1))
+            if (index != -1)
                 currentTerm = currentTerm.Substring(0, index);
 
 
