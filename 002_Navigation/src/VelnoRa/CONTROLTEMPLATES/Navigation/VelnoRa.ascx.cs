@@ -284,8 +284,6 @@ namespace VelnoRa.CONTROLTEMPLATES.Navigation
 
         private void getPathInfo(TermCollection tc, string[] path, int index, SPWeb web, string webAppUrl, bool securityTrim, string currUser)
         {
-            string link = string.Empty;
-
             foreach (Term tNav in tc)
             {
                 NavigationTerm nt = NavigationTerm.GetAsResolvedByWeb(tNav, web, "GlobalNavigationTaxonomyProvider");
@@ -303,12 +301,7 @@ namespace VelnoRa.CONTROLTEMPLATES.Navigation
                     {
                         continue;
                     }
-                    string text = nt.Title.ToString();
-                    text = text.Replace("&", "&amp;");
-
-                    string nl = nt.LinkType.ToString();
-                    var relativeLink = "";
-                    relativeLink = nt.GetResolvedDisplayUrl("");
+                    var relativeLink = nt.GetResolvedDisplayUrl("");
 
                     if (securityTrim)
                     {
