@@ -537,7 +537,7 @@ namespace VelnoRa.CONTROLTEMPLATES.Navigation
                         buildNavigation(tNav.Terms, web, securityTrim, currUser, webAppUrl);
                         navigationHTML = navigationHTML + "</ul></li>";
                     }
-                    else //The term is displaceo as an item
+                    else //The term is displayed as an item
                     {
                         navigationHTML = navigationHTML + "</li>";
                     }
