@@ -172,14 +172,14 @@ namespace VelnoRa.CONTROLTEMPLATES.Navigation
         private string SelectedTopNavItem(string navigationHTML)
         {
             var rdUrl = TaxonomyNavigationContext.Current.ResolvedDisplayUrl;
-            var tCount = 0;
+            var slashIndex = 0;
             if (rdUrl != "")
             {
-                tCount = rdUrl.IndexOf("/", 1);
+                slashIndex = rdUrl.IndexOf("/", 1);
             }
-            if (tCount > 0)
+            if (slashIndex > 0)
             {
-                rdUrl = rdUrl.Substring(0, tCount);
+                rdUrl = rdUrl.Substring(0, slashIndex);
             }
 
             var index = navigationHTML.IndexOf("href='" + rdUrl);
@@ -188,18 +188,18 @@ namespace VelnoRa.CONTROLTEMPLATES.Navigation
             {
                 if (index > 0)
                 {
-                    var endString = navigationHTML.Substring(0, index);
-                    String startString = navigationHTML.Substring(index);
+                    var startString = navigationHTML.Substring(0, index);
+                    String endString = navigationHTML.Substring(index);
 
-                    var val = endString.LastIndexOf("<li class='dropdown");
+                    var val = startString.LastIndexOf("<li class='dropdown");
                     if (val > 0)
                     {
-                        String tempVal = endString.Substring(val);
-                        endString = endString.Substring(0, val);
+                        String tempVal = startString.Substring(val);
+                        startString = startString.Substring(0, val);
 
                         tempVal = tempVal.Replace("<li class='dropdown", "<li class='dropdown active");
 
-                        navigationHTML = endString + tempVal + startString;
+                        navigationHTML = startString + tempVal + endString;
                     }
                 }
             }
