@@ -21,9 +21,9 @@ namespace AddImageRendition
                 ImageRenditionCollection existingImageRenditions = SiteImageRenditions.GetRenditions(site);
                 bool exists = false;
 
-                foreach (ImageRendition renditions in existingImageRenditions)
+                foreach (ImageRendition existingRendition in existingImageRenditions)
                 {
-                    if (renditions.Name == args[1])
+                    if (existingRendition.Name == args[1])
                     {
                         exists = true;
                         Console.WriteLine("Image Rendition with name \"" + args[1] + "\" already exists.");
